@@ -1,0 +1,22 @@
+using HarmonyLib;
+using Nautilus.Crafting;
+using Nautilus.Handlers;
+using UnityEngine;
+using BepInEx;
+using ECCLibrary.Data;
+using ECCLibrary;
+using Nautilus.Utility;
+using Nautilus.Utility.ModMessages;
+using Nautilus.Assets;
+using Nautilus.Extensions;
+
+namespace CallOfTheVoid.CreatureUtil;
+
+/// <summary>
+/// Equality compares both TechTypes; deconstruction yields cooked first, then cured.
+/// </summary>
+public record struct EdibleClones(TechType CookedClone, TechType CuredClone) {
+    public TechType CookedClone { get; set; } = CookedClone;
+
+    public TechType CuredClone { get; set; } = CuredClone;
+}
