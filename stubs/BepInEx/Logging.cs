@@ -1,0 +1,27 @@
+// Stand-in for BepInEx's log sources: each line goes to the game's log as "[Level  :Source] text".
+using UnityEngine;
+
+namespace BepInEx.Logging
+{
+    public enum LogLevel { Fatal, Error, Warning, Message, Info, Debug }
+
+    public class ManualLogSource
+    {
+        public ManualLogSource(string sourceName) => SourceName = sourceName;
+
+        public string SourceName { get; }
+
+        public void Log(LogLevel level, object data) => Debug.Write($"[{level,-7}:{SourceName}] {data}");
+        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
+        public void LogError(object data) => Log(LogLevel.Error, data);
+        public void LogWarning(object data) => Log(LogLevel.Warning, data);
+        public void LogMessage(object data) => Log(LogLevel.Message, data);
+        public void LogInfo(object data) => Log(LogLevel.Info, data);
+        public void LogDebug(object data) => Log(LogLevel.Debug, data);
+    }
+
+    public static class Logger
+    {
+        public static ManualLogSource CreateLogSource(string sourceName) => new(sourceName);
+    }
+}
