@@ -33,7 +33,8 @@ internal static class Program
         }
         Chainloader.ProcessName = process ?? (game == "subnautica" ? "Subnautica" : "Park");
         Debug.Log($"Starting {game} as process {Chainloader.ProcessName}");
-        Chainloader.LoadPlugins(plugins);
+        if (game == "subnautica") SubnauticaWorld.Create();
+    Chainloader.LoadPlugins(plugins);
         Engine.Run(seconds);
         Debug.Log($"Stopped after {Time.time:F1} seconds");
         return 0;

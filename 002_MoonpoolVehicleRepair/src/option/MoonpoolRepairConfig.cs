@@ -2,7 +2,6 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using Nautilus.Handlers;
 using Nautilus.Options;
-using Nautilus.Options.Attributes;
 using UnityEngine;
 
 namespace MoonpoolVehicleRepair.option;
