@@ -1,5 +1,4 @@
 using ConnectorLib.JSON;
-using CrowdControl.Common;
 using Unity.Netcode;
 
 namespace CrowdControl.Delegates.Effects.Implementations

@@ -64,7 +64,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 if (action == "givemoney")
                 {
                     financeSystem.ere(amount, MoneyChangeReason.AdminChange9);
-                    NotificationHelper.ShowMoneyChanged(request, "added", amount);
+                    NotificationHelper.ShowMoneyChanged(request, "given", amount);
                     CrowdControlMod.Instance.Logger.LogInfo($"Gave {amount} money to player");
                 }
                 else if (action == "takemoney")

@@ -2,12 +2,17 @@
 // that game's stand-in, loads the plug-ins through the Chainloader and runs the frame loop.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
+using System.Threading;
 using BepInEx.Bootstrap;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 internal static class Program
 {
+    private const float FrameLength = 0.05f;
+
     private static int Main(string[] args)
     {
         string game = null;
@@ -34,8 +39,16 @@ internal static class Program
         Chainloader.ProcessName = process ?? (game == "subnautica" ? "Subnautica" : "Park");
         Debug.Log($"Starting {game} as process {Chainloader.ProcessName}");
         if (game == "subnautica") SubnauticaWorld.Create();
-    Chainloader.LoadPlugins(plugins);
-        Engine.Run(seconds);
+        else ParkWorld.Create();
+        Chainloader.LoadPlugins(plugins);
+        // Frames follow the wall clock, as a running game's do.
+        var clock = Stopwatch.StartNew();
+        while (Time.time < seconds)
+        {
+            Engine.Frame(FrameLength);
+            var ahead = Time.time - (float)clock.Elapsed.TotalSeconds;
+            if (ahead > 0f) Thread.Sleep((int)(ahead * 1000f));
+        }
         Debug.Log($"Stopped after {Time.time:F1} seconds");
         return 0;
     }
