@@ -4,6 +4,7 @@ using System.Linq;
 using ConnectorLib.JSON;
 using CrowdControl;
 using CrowdControlAppStandIn;
+using TwitchChatStandIn;
 using UnityEngine;
 
 namespace Tests
@@ -13,18 +14,20 @@ namespace Tests
     {
         private readonly GameSession m_game = new("Park");
 
-        public ParkSession(string extraConfig = "")
+        public ParkSession()
         {
             App = new CrowdControlApp(0) { Print = null };
+            Chat = new ChatServer(0) { Print = null };
             ParkWorld.Create();
             var config = Path.Combine(m_game.GameFolder, "BepInEx", "config");
             Directory.CreateDirectory(config);
-            File.WriteAllText(Path.Combine(config, CrowdControlMod.PluginGuid + ".cfg"), $"[Connection]\nPort = {App.Port}\n{extraConfig}");
+            File.WriteAllText(Path.Combine(config, CrowdControlMod.PluginGuid + ".cfg"), $"[Connection]\nPort = {App.Port}\n[TwitchChat]\nHost = 127.0.0.1\nPort = {Chat.Port}\n");
             Mod = m_game.Load<CrowdControlMod>();
             if (!App.WaitForGame(TimeSpan.FromSeconds(5))) throw new InvalidOperationException("The plug-in did not connect.");
         }
 
         public CrowdControlApp App { get; private set; }
+        public ChatServer Chat { get; }
         public CrowdControlMod Mod { get; }
         public GameManager Park => GameManager.dhp();
         public PlayerCharacter Player => PlayerCharacter.dxm();
@@ -47,6 +50,18 @@ namespace Tests
             throw new TimeoutException($"No response to request {id}.");
         }
 
+        /// <summary>Runs frames until the condition holds, for at most five seconds.</summary>
+        public bool RunUntil(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(5);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                Engine.Frame();
+                System.Threading.Thread.Sleep(5);
+            }
+            return condition();
+        }
+
         public string[] Notifications => UnityEngine.Object.FindObjectsOfType<NotificationUI>().Select(n => n.Message).ToArray();
 
         /// <summary>Closes the app, as a streamer closing it would, and opens it again on the same port.</summary>
@@ -62,6 +77,7 @@ namespace Tests
         {
             UnityEngine.Object.DestroyImmediate(Mod.gameObject);
             App.Dispose();
+            Chat.Dispose();
             m_game.Dispose();
         }
     }

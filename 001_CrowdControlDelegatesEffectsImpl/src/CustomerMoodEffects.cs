@@ -70,7 +70,7 @@ public class CustomerMoodEffects(CrowdControlMod mod, NetworkClient client)
                         }
                     }
                     
-                    NotificationHelper.ShowCustomerMoodChanged(request, "Happy", selected.Count);
+                    NotificationHelper.ShowCustomerMoodChanged(request, "happy", selected.Count);
                     CrowdControlMod.Instance.Logger.LogInfo($"Made {selected.Count} visitors happy");
                     break;
                 }
@@ -121,7 +121,7 @@ public class CustomerMoodEffects(CrowdControlMod mod, NetworkClient client)
                         }
                     }
                     
-                    NotificationHelper.ShowCustomerMoodChanged(request, "Happy", visitors.Count);
+                    NotificationHelper.ShowCustomerMoodChanged(request, "happy", visitors.Count);
                     CrowdControlMod.Instance.Logger.LogInfo($"Made all {visitors.Count} visitors happy");
                     break;
                 }
@@ -206,7 +206,7 @@ public class CustomerMoodEffects(CrowdControlMod mod, NetworkClient client)
                         visitor.Data.gjo(1f); // Set cleanliness to 100% (perfectly clean)
                     }
                     
-                    NotificationHelper.ShowCustomerMoodChanged(request, "Cleaned", selected.Count);
+                    NotificationHelper.ShowCustomerMoodChanged(request, "clean", selected.Count);
                     CrowdControlMod.Instance.Logger.LogInfo($"Cleaned {selected.Count} visitors");
                     break;
                 }
@@ -223,7 +223,7 @@ public class CustomerMoodEffects(CrowdControlMod mod, NetworkClient client)
                         visitor.Data.gjo(1f); // Set cleanliness to 100% (perfectly clean)
                     }
                     
-                    NotificationHelper.ShowCustomerMoodChanged(request, "Cleaned", visitors.Count);
+                    NotificationHelper.ShowCustomerMoodChanged(request, "clean", visitors.Count);
                     CrowdControlMod.Instance.Logger.LogInfo($"Cleaned all {visitors.Count} visitors");
                     break;
                 }

@@ -11,8 +11,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 {
     /// <summary>
     /// One class handles every staff effect code; a code listed here but not matched in the switch
-    /// in Start falls through to the "Invalid action" failure, which is why hire_builder and
-    /// hire_jack_of_all_trades always fail.
+    /// in Start falls through to the "Invalid action" failure.
     /// </summary>
     [Effect("hire_cleaner", "hire_maintenance", "hire_ticket_agent", "hire_builder", "hire_healer", "hire_jack_of_all_trades", "hire_vendor", "hire_restocker", "hire_paramedic", "hire_random", "fire_worker", "fire_cleaner", "fire_maintenance", "fire_ticket_agent", "fire_builder", "fire_healer", "fire_jack_of_all_trades", "fire_vendor", "fire_restocker", "fire_paramedic", "increase_staff_capacity")]
     public class StaffHiringEffects : Effect
@@ -95,6 +94,28 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         {
                             CrowdControlMod.Instance.Logger.LogInfo($"Hired new healer: {newStaffMember.StaffInfo.Value.Name}");
                             NotificationHelper.ShowStaffHired(request, "Healer");
+                        }
+                        break;
+                    }
+
+                    case "hire_builder":
+                    {
+                        newStaffMember = CreateNewStaff(EStaffJobType.Builder);
+                        if (newStaffMember != null)
+                        {
+                            CrowdControlMod.Instance.Logger.LogInfo($"Hired new builder: {newStaffMember.StaffInfo.Value.Name}");
+                            NotificationHelper.ShowStaffHired(request, "Builder");
+                        }
+                        break;
+                    }
+
+                    case "hire_jack_of_all_trades":
+                    {
+                        newStaffMember = CreateNewStaff(EStaffJobType.JackOfAllTrades);
+                        if (newStaffMember != null)
+                        {
+                            CrowdControlMod.Instance.Logger.LogInfo($"Hired new jack of all trades: {newStaffMember.StaffInfo.Value.Name}");
+                            NotificationHelper.ShowStaffHired(request, "Jack Of All Trades");
                         }
                         break;
                     }
@@ -212,6 +233,30 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     if (staffToFire == null)
                     {
                         return EffectResponse.Failure(request.ID, "No healer staff members to fire.");
+                    }
+
+                    FireStaffMember(staffToFire);
+                    break;
+                }
+
+                case "fire_builder":
+                {
+                    var staffToFire = GetRandomStaffMemberOfJob(EStaffJobType.Builder);
+                    if (staffToFire == null)
+                    {
+                        return EffectResponse.Failure(request.ID, "No builder staff members to fire.");
+                    }
+
+                    FireStaffMember(staffToFire);
+                    break;
+                }
+
+                case "fire_jack_of_all_trades":
+                {
+                    var staffToFire = GetRandomStaffMemberOfJob(EStaffJobType.JackOfAllTrades);
+                    if (staffToFire == null)
+                    {
+                        return EffectResponse.Failure(request.ID, "No jack of all trades staff members to fire.");
                     }
 
                     FireStaffMember(staffToFire);

@@ -37,19 +37,24 @@ namespace CrowdControl
         public void ConnectToChannel(string channel)
         {
             channel = channel.ToLowerInvariant();
+            TcpClient client;
             lock (m_lock)
             {
-                if (m_client != null && m_client.Connected)
+                if (m_client != null)
                 {
                     if (channel == m_channel) return;
-                    Write($"PART #{m_channel}");
+                    if (m_writer != null)
+                    {
+                        Write($"PART #{m_channel}");
+                        Write($"JOIN #{channel}");
+                    }
                     m_channel = channel;
-                    Write($"JOIN #{channel}");
                     return;
                 }
                 m_channel = channel;
+                m_client = client = new TcpClient();
             }
-            new Thread(() => Listen(channel)) { IsBackground = true, Name = "Twitch chat" }.Start();
+            new Thread(() => Listen(client)) { IsBackground = true, Name = "Twitch chat" }.Start();
         }
 
         public void RegisterVisitor(string name, AIBrain brain)
@@ -87,12 +92,10 @@ namespace CrowdControl
             m_writer.Flush();
         }
 
-        private void Listen(string channel)
+        private void Listen(TcpClient client)
         {
             try
             {
-                var client = new TcpClient();
-                lock (m_lock) m_client = client;
                 client.Connect(m_host, m_port);
                 var reader = new StreamReader(client.GetStream());
                 lock (m_lock)
@@ -102,7 +105,7 @@ namespace CrowdControl
                     Write($"NICK justinfan{new Random().Next(10000, 99999)}");
                     Write($"JOIN #{m_channel}");
                 }
-                CrowdControlMod.Instance.Logger.LogInfo($"Joined Twitch chat #{channel}.");
+                CrowdControlMod.Instance.Logger.LogInfo($"Joined Twitch chat #{m_channel}.");
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -126,8 +129,12 @@ namespace CrowdControl
             }
             lock (m_lock)
             {
-                m_client?.Close();
-                m_client = null;
+                client.Close();
+                if (m_client == client)
+                {
+                    m_client = null;
+                    m_writer = null;
+                }
             }
         }
     }
