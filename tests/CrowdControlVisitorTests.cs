@@ -206,6 +206,7 @@ namespace Tests
             Assert.Equal(0.5f, pool.Clarity);
 
             Object.Destroy(small.gameObject);
+            Engine.Frame();
             Fails(park.Request("contaminate_all_water"), "All pools are already contaminated.");
         }
     }

@@ -6,7 +6,6 @@ using Nautilus.Handlers;
 using Nautilus.Assets;
 using CallOfTheVoid.Prefabs.Creatures;
 using Nautilus.Assets.PrefabTemplates;
-using static VFXParticlesPool;
 using Nautilus.Utility;
 using CallOfTheVoid.Mono.Creatures;
 

@@ -41,6 +41,7 @@ internal static class Program
         if (game == "subnautica") SubnauticaWorld.Create();
         else ParkWorld.Create();
         Chainloader.LoadPlugins(plugins);
+        if (game == "subnautica") SubnauticaWorld.Load();
         // Frames follow the wall clock, as a running game's do.
         var clock = Stopwatch.StartNew();
         while (Time.time < seconds)

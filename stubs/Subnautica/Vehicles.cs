@@ -3,10 +3,21 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
+public enum DamageType { Normal, Acid, Cold, Heat, Electrical, Collide, Explosive, Pressure }
+
+public class LiveMixinData : ScriptableObject
+{
+    public float maxHealth = 100f;
+    public bool destroyOnDeath;
+}
+
 public class LiveMixin : MonoBehaviour
 {
     public float health = 100f;
     public float maxHealth = 100f;
+    public LiveMixinData data;
+    /// <summary>How many times a creature's attack was reported to nearby creatures.</summary>
+    public int creatureAttackNotices;
 
     public bool IsAlive() => health > 0f;
 
@@ -20,21 +31,30 @@ public class LiveMixin : MonoBehaviour
         return health - before;
     }
 
-    public bool TakeDamage(float originalDamage)
+    /// <summary>Takes damage; at no health an object whose data says so is destroyed. True when this killed it.</summary>
+    public bool TakeDamage(float originalDamage, Vector3 position = default, DamageType damageType = DamageType.Normal, GameObject dealer = null)
     {
+        if (health <= 0f) return false;
         health = Mathf.Max(0f, health - originalDamage);
-        return health <= 0f;
+        if (health > 0f) return false;
+        if (data != null && data.destroyOnDeath) Destroy(gameObject);
+        return true;
     }
+
+    public void NotifyCreatureDeathsOfCreatureAttack() => creatureAttackNotices++;
 }
 
 public class SubRoot : MonoBehaviour
 {
     /// <summary>Set when the sub has the vehicle repair module; the docking bay heals only then.</summary>
     public bool vehicleRepairUpgrade;
+    public bool isBase;
+    public bool isCyclops;
 }
 
 public class BaseRoot : SubRoot
 {
+    public BaseRoot() => isBase = true;
 }
 
 public class Vehicle : MonoBehaviour
@@ -49,6 +69,8 @@ public class Vehicle : MonoBehaviour
     {
         liveMixin = liveMixin ? liveMixin : gameObject.GetComponent<LiveMixin>() ?? gameObject.AddComponent<LiveMixin>();
     }
+
+    public bool IsPowered() => energy > 0f;
 
     /// <summary>Stores energy within the capacity and returns the amount stored.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -72,6 +94,10 @@ public class Vehicle : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static float NonNegative(float value) => Mathf.Max(value, 0f);
+}
+
+public class SeaMoth : Vehicle
+{
 }
 
 public class VehicleDockingBay : MonoBehaviour

@@ -112,11 +112,14 @@ namespace UnityEngine
                 s_started.Add(b);
                 Send(b, "Start");
             }
-            while (s_fixedTime + Time.fixedDeltaTime <= Time.time)
+            // Inside FixedUpdate deltaTime is the fixed step, as in Unity.
+            Time.deltaTime = Time.fixedDeltaTime;
+            while (s_fixedTime + Time.fixedDeltaTime <= Time.time + 1e-4f)
             {
                 s_fixedTime += Time.fixedDeltaTime;
                 foreach (var b in live.Where(b => b && b.isActiveAndEnabled && s_started.Contains(b))) Send(b, "FixedUpdate");
             }
+            Time.deltaTime = frameLength * Time.timeScale;
             foreach (var b in live.Where(b => b && b.isActiveAndEnabled && s_started.Contains(b))) Send(b, "Update");
             RunInvokes();
             RunCoroutines();
@@ -149,6 +152,15 @@ namespace UnityEngine
                     Debug.LogException(e.InnerException);
                 }
                 return;
+            }
+        }
+
+        internal static void SendToAll(GameObject go, string message, object value)
+        {
+            foreach (var b in go.GetComponents<MonoBehaviour>())
+            {
+                if (value == null) Send(b, message);
+                else Send(b, message, value);
             }
         }
 
@@ -352,6 +364,7 @@ namespace UnityEngine
                     if (f.Name == nameof(Component.m_gameObject)) continue;
                     var value = f.GetValue(from);
                     if (value is Object o && map.TryGetValue(o, out var mapped)) value = mapped;
+                    else if (value is Material[] materials) value = materials.Select(m => new Material(m) { name = m.name }).ToArray();
                     f.SetValue(to, value);
                 }
             }

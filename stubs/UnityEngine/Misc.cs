@@ -59,6 +59,26 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, object> m_properties = new();
+        private readonly HashSet<string> m_keywords = new();
+
+        public Material() { }
+        public Material(Material source)
+        {
+            foreach (var p in source.m_properties) m_properties[p.Key] = p.Value;
+            m_keywords.UnionWith(source.m_keywords);
+            shader = source.shader;
+        }
+
+        public Shader shader { get; set; }
+        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
+        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
+        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
+        public void SetInt(int id, int value) => SetFloat(Shader.NameOf(id), value);
+        public void SetInt(string property, int value) => SetFloat(property, value);
+        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
+        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetTexture(string property, Texture texture) => m_properties[property] = texture;

@@ -52,6 +52,18 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
 
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            var clone = (T)Engine.Clone(original, parent);
+            if (instantiateInWorldSpace)
+            {
+                var source = original is GameObject g ? g.transform : ((Component)(Object)original).transform;
+                var t = clone is GameObject cg ? cg.transform : ((Component)(Object)clone).transform;
+                t.SetPositionAndRotation(source.position, source.rotation);
+            }
+            return clone;
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var clone = (T)Engine.Clone(original, null);
@@ -84,6 +96,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new();
         internal bool m_activeSelf = true;
+        internal bool m_isPrefab;
 
         public GameObject() : this("New Game Object") { }
 
@@ -100,7 +113,12 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => m_activeSelf;
-        public bool activeInHierarchy => m_activeSelf && !m_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => m_activeSelf && !m_destroyed && !m_isPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        /// <summary>Turns the object into a prefab asset: kept out of the scene, its components sleep until it is instantiated.</summary>
+        public void MarkAsPrefab() => m_isPrefab = true;
+
+        public void SendMessage(string methodName, object value = null) => Engine.SendToAll(this, methodName, value);
 
         public bool CompareTag(string t) => tag == t;
 
@@ -131,17 +149,21 @@ namespace UnityEngine
         public T[] GetComponents<T>() => m_components.Where(c => !c.m_destroyed).OfType<T>().ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => GetComponentsInChildren<Component>(includeInactive).FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
+            for (var t = transform; t != null && !includeInactive; t = t.parent)
+                if (!t.gameObject.m_activeSelf) return found.ToArray();
             Collect(transform, includeInactive, found);
             return found.ToArray();
         }
 
+        // A prefab asset's children count as active when they are active themselves, as in Unity.
         private static void Collect<T>(Transform t, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+            if (t.gameObject.m_destroyed || (!includeInactive && !t.gameObject.m_activeSelf)) return;
             found.AddRange(t.gameObject.GetComponents<T>());
             foreach (var child in t.m_children.ToArray()) Collect(child, includeInactive, found);
         }
@@ -180,6 +202,7 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_gameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
         public bool CompareTag(string t) => m_gameObject.CompareTag(t);

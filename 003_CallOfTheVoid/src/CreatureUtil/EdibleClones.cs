@@ -6,9 +6,7 @@ using BepInEx;
 using ECCLibrary.Data;
 using ECCLibrary;
 using Nautilus.Utility;
-using Nautilus.Utility.ModMessages;
 using Nautilus.Assets;
-using Nautilus.Extensions;
 
 namespace CallOfTheVoid.CreatureUtil;
 

@@ -1,7 +1,5 @@
 using CallOfTheVoid.Mono.Creatures.Silence;
 using HarmonyLib;
-using LargeWorldEntity = global::LargeWorldEntity;
-using Player = global::Player;
 
 namespace CallOfTheVoid.Patches
 {

@@ -7,8 +7,6 @@ using System.Runtime;
 using System;
 using Nautilus.Handlers;
 using Nautilus.Utility;
-using Nautilus.Json;
-using Nautilus.Json.Attributes;
 
 namespace CallOfTheVoid.Utility;
 

@@ -7,7 +7,6 @@ using CallOfTheVoid.Mono.Creatures.Silence;
 using ECCLibrary;
 using ECCLibrary.Data;
 using Nautilus.Assets;
-using Nautilus.Extensions;
 using Nautilus.Utility;
 using Nautilus.Utility.MaterialModifiers;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 
 using Nautilus.Handlers;
-using static CallOfTheVoid.AuxPatchers;
 using Nautilus.Assets.PrefabTemplates;
 using Story;
 
