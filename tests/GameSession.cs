@@ -16,6 +16,8 @@ namespace Tests
         public GameSession(string processName = "Subnautica")
         {
             Engine.Reset();
+            Nautilus.Handlers.NautilusStandIn.Reset();
+            new HarmonyLib.Harmony("tests").UnpatchAll();
             lock (Debug.Lines) Debug.Lines.Clear();
             Debug.Output = null;
             GameFolder = Path.Combine(Path.GetTempPath(), "mods-tests", Guid.NewGuid().ToString("N"));

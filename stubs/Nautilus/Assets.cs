@@ -86,6 +86,7 @@ namespace Nautilus.Assets
 
         public CustomPrefab SetSpawns(params SpawnLocation[] spawnLocations)
         {
+            m_spawns.Clear();
             m_spawns.AddRange(spawnLocations);
             return this;
         }

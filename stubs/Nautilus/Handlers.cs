@@ -46,6 +46,12 @@ namespace Nautilus.Handlers
 
         public static bool IsRegistered(string classId) => s_factories.ContainsKey(classId);
 
+        internal static void Clear()
+        {
+            s_factories.Clear();
+            s_prefabs.Clear();
+        }
+
         /// <summary>The prefab for a class ID: a registered one, else the game's, else a blank placeholder with that ID.</summary>
         public static GameObject GetPrefab(string classId)
         {
@@ -62,6 +68,18 @@ namespace Nautilus.Handlers
         }
     }
 
+    /// <summary>For a host that starts the game again in the same process, as the tests do.</summary>
+    public static class NautilusStandIn
+    {
+        /// <summary>Forgets every registered prefab and spawn, as a fresh game process has none.</summary>
+        public static void Reset()
+        {
+            PrefabHandler.Clear();
+            CoordinatedSpawnsHandler.Clear();
+            OptionsPanelHandler.Panels.Clear();
+        }
+    }
+
     public static class CoordinatedSpawnsHandler
     {
         private static readonly List<SpawnInfo> s_spawns = new();
@@ -71,6 +89,8 @@ namespace Nautilus.Handlers
         public static IReadOnlyList<SpawnInfo> Spawns => s_spawns;
 
         public static void RegisterCoordinatedSpawn(SpawnInfo spawnInfo) => s_spawns.Add(spawnInfo);
+
+        internal static void Clear() => s_spawns.Clear();
 
         public static void RegisterCoordinatedSpawns(List<SpawnInfo> spawnInfos) => s_spawns.AddRange(spawnInfos);
 

@@ -201,6 +201,7 @@ internal static class VanillaPrefabs
             }
             case TechType.Seamoth:
                 go.AddComponent<Rigidbody>();
+                go.AddComponent<BoxCollider>();
                 go.AddComponent<LiveMixin>().maxHealth = 300f;
                 go.GetComponent<LiveMixin>().health = 300f;
                 go.AddComponent<SeaMoth>().energy = 100f;
@@ -215,13 +216,13 @@ internal static class VanillaPrefabs
     private static void Cyclops(GameObject go)
     {
         go.AddComponent<Rigidbody>();
+        go.AddComponent<BoxCollider>();
         go.AddComponent<FreezeRigidbodyWhenFar>();
         var health = go.AddComponent<LiveMixin>();
         health.maxHealth = health.health = 1500f;
         go.AddComponent<SubRoot>().isCyclops = true;
         go.AddComponent<CyclopsNoiseManager>();
         var leaks = Child(Child(go, "FX"), "CyclopsLeaks");
-        leaks.SetActive(false);
         Child(leaks, "Helm").SetActive(false);
         var seamothRoom = Child(leaks, "SeamothRoom");
         seamothRoom.SetActive(false);

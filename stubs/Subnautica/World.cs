@@ -99,9 +99,12 @@ public static class SubnauticaWorld
     /// <summary>Builds the plain world a new game starts with: the player, the camera, the story and the language.</summary>
     public static void Create()
     {
+        PDALog.played.Clear();
         new GameObject("StoryGoalManager").AddComponent<StoryGoalManager>();
         var player = new GameObject("Player");
         player.AddComponent<Player>();
+        player.AddComponent<CapsuleCollider>();
+        player.AddComponent<LiveMixin>();
         var camera = new GameObject("MainCamera");
         camera.transform.SetParent(player.transform, false);
         MainCamera.camera = camera.AddComponent<Camera>();

@@ -129,6 +129,10 @@ namespace UnityEngine
     {
     }
 
+    public class CapsuleCollider : Collider
+    {
+    }
+
     public class Animator : Behaviour
     {
         public readonly List<string> Triggers = new();

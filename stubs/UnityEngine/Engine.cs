@@ -73,14 +73,12 @@ namespace UnityEngine
         /// <summary>Every live GameObject of the scene.</summary>
         public static IReadOnlyList<GameObject> AllObjects => Objects.Where(g => g).ToList();
 
-        /// <summary>Empties the scene and sets the clock back to zero.</summary>
+        /// <summary>Unloads the scene (its objects get OnDisable and OnDestroy) and sets the clock back to zero.</summary>
         public static void Reset()
         {
-            foreach (var go in Objects.ToArray())
-            {
-                go.m_destroyed = true;
-                foreach (var c in go.m_components) c.m_destroyed = true;
-            }
+            // Objects made while others are torn down are unloaded too.
+            for (int pass = 0; pass < 10 && Objects.Any(g => g); pass++)
+                foreach (var go in Objects.ToArray().Where(g => g && g.transform.parent == null)) DestroyNow(go);
             Objects.Clear();
             Invokes.Clear();
             s_coroutines.Clear();

@@ -12,6 +12,8 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         public float suspicionGainPerVolume = 0.5f;
         public float suspicionLossPerSecond = 0.05f;
         public float minAudibleVolume = 0.02f;
+        /// <summary>How long a heard source is followed on its course before the estimate stops there.</summary>
+        public float maxEstimateSeconds = 3f;
 
         private Vector3 _sourceVelocity;
         private float _timeLastHeard;
@@ -42,7 +44,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
             _timeLastHeard = Time.time;
         }
 
-        /// <summary>Where the last heard noise's source is now, had it kept its course.</summary>
-        public Vector3 EstimateCurrentObjectPosition() => LastKnownPosition + _sourceVelocity * (Time.time - _timeLastHeard);
+        /// <summary>Where the last heard noise's source is now, had it kept its course (for a few seconds at most).</summary>
+        public Vector3 EstimateCurrentObjectPosition() => LastKnownPosition + _sourceVelocity * Mathf.Min(Time.time - _timeLastHeard, maxEstimateSeconds);
     }
 }
