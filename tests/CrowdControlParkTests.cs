@@ -5,19 +5,12 @@ using ConnectorLib.JSON;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
+using static Tests.ParkSession;
 
 namespace Tests
 {
     public class CrowdControlParkTests
     {
-        private static void Succeeds(EffectResponse response) => Assert.Equal(EffectStatus.Success, response.status);
-
-        private static void Fails(EffectResponse response, string message = null)
-        {
-            Assert.Equal(EffectStatus.Failure, response.status);
-            if (message != null) Assert.Equal(message, response.message);
-        }
-
         private static AttractionInteraction Attraction(string name, float wear = 0f)
         {
             var a = new GameObject(name).AddComponent<AttractionInteraction>();

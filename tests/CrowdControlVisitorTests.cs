@@ -4,19 +4,12 @@ using CayplayAI;
 using ConnectorLib.JSON;
 using UnityEngine;
 using Xunit;
+using static Tests.ParkSession;
 
 namespace Tests
 {
     public class CrowdControlVisitorTests
     {
-        private static void Succeeds(EffectResponse response) => Assert.Equal(EffectStatus.Success, response.status);
-
-        private static void Fails(EffectResponse response, string message = null)
-        {
-            Assert.Equal(EffectStatus.Failure, response.status);
-            if (message != null) Assert.Equal(message, response.message);
-        }
-
         private static List<AIBrain> Visitors(ParkSession park, int count) =>
             Enumerable.Range(0, count).Select(i => park.Park.AINetManager.ens(new Vector3(i, 0f, 40f))).ToList();
 

@@ -6,6 +6,7 @@ using CrowdControl;
 using CrowdControlAppStandIn;
 using TwitchChatStandIn;
 using UnityEngine;
+using Xunit;
 
 namespace Tests
 {
@@ -60,6 +61,14 @@ namespace Tests
                 System.Threading.Thread.Sleep(5);
             }
             return condition();
+        }
+
+        public static void Succeeds(EffectResponse response) => Assert.Equal(EffectStatus.Success, response.status);
+
+        public static void Fails(EffectResponse response, string message = null)
+        {
+            Assert.Equal(EffectStatus.Failure, response.status);
+            if (message != null) Assert.Equal(message, response.message);
         }
 
         public string[] Notifications => UnityEngine.Object.FindObjectsOfType<NotificationUI>().Select(n => n.Message).ToArray();
