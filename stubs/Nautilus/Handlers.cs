@@ -26,11 +26,6 @@ namespace Nautilus.Handlers
                 return techType;
             }
         }
-
-        public static string NameOf(TechType techType)
-        {
-            lock (s_techTypes) return s_techTypes.FirstOrDefault(p => p.Value == techType).Key ?? techType.ToString();
-        }
     }
 
     public static class PrefabHandler
@@ -43,8 +38,6 @@ namespace Nautilus.Handlers
             s_factories[classId] = factory;
             s_prefabs.Remove(classId);
         }
-
-        public static bool IsRegistered(string classId) => s_factories.ContainsKey(classId);
 
         internal static void Clear()
         {

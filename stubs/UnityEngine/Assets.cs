@@ -65,8 +65,6 @@ namespace UnityEngine
         }
 
         public T LoadAsset<T>(string assetName) where T : Object => m_assets.TryGetValue(assetName, out var a) ? a as T : null;
-
-        public string[] GetAllAssetNames() => m_assets.Keys.ToArray();
     }
 
     public class AudioClip : Object
@@ -146,6 +144,5 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => FindObjectOfType<Camera>();
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static float unscaledTime => time;
         public static int frameCount { get; internal set; }
     }
 
@@ -49,7 +48,6 @@ namespace UnityEngine
         public void CancelInvoke() => Engine.Invokes.RemoveAll(i => i.Owner == this);
         public void CancelInvoke(string methodName) => Engine.Invokes.RemoveAll(i => i.Owner == this && i.Method == methodName);
         public bool IsInvoking(string methodName) => Engine.Invokes.Any(i => i.Owner == this && i.Method == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public static class Engine
@@ -69,9 +67,6 @@ namespace UnityEngine
         private static readonly HashSet<Object> s_awake = new(ReferenceEqualityComparer.Instance);
         private static readonly HashSet<Object> s_started = new(ReferenceEqualityComparer.Instance);
         private static float s_fixedTime;
-
-        /// <summary>Every live GameObject of the scene.</summary>
-        public static IReadOnlyList<GameObject> AllObjects => Objects.Where(g => g).ToList();
 
         /// <summary>Unloads the scene (its objects get OnDisable and OnDestroy) and sets the clock back to zero.</summary>
         public static void Reset()

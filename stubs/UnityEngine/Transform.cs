@@ -75,7 +75,6 @@ namespace UnityEngine
             set => localRotation = Quaternion.Euler(value);
         }
 
-        public Vector3 lossyScale => localScale;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
@@ -85,10 +84,6 @@ namespace UnityEngine
             position = p;
             rotation = r;
         }
-
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
-
-        public void Translate(Vector3 translation) => position += translation;
 
         public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
     }
