@@ -130,21 +130,31 @@ namespace UnityEngine
         /// <summary>Calls the most derived declaration of a message on a component, if it has one.</summary>
         public static void Send(Object target, string message, params object[] args)
         {
-            for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            var method = FindMessage(target.GetType(), message, args.Length);
+            if (method == null) return;
+            try
             {
-                var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
-                if (method == null) continue;
-                try
-                {
-                    var result = method.Invoke(target, args);
-                    if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException);
-                }
-                return;
+                var result = method.Invoke(target, args);
+                if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        private static readonly Dictionary<(Type, string, int), MethodInfo> s_messages = new();
+
+        /// <summary>The most derived declaration of a message, looked up once per type.</summary>
+        private static MethodInfo FindMessage(Type targetType, string message, int argCount)
+        {
+            lock (s_messages)
+            {
+                if (s_messages.TryGetValue((targetType, message, argCount), out var found)) return found;
+                for (var type = targetType; type != null && type != typeof(MonoBehaviour) && found == null; type = type.BaseType)
+                    found = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == argCount);
+                return s_messages[(targetType, message, argCount)] = found;
             }
         }
 
