@@ -104,8 +104,6 @@ namespace UnityEngine
     {
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
     }
 
@@ -119,9 +117,7 @@ namespace UnityEngine
     }
 
     public class SphereCollider : Collider
-    {
-        public float radius { get; set; } = 0.5f;
-    }
+    {    }
 
     public class BoxCollider : Collider
     {
@@ -138,7 +134,6 @@ namespace UnityEngine
 
         public void SetTrigger(string triggerName) => Triggers.Add(triggerName);
         public void SetBool(string parameter, bool value) => m_parameters[parameter] = value;
-        public bool GetBool(string parameter) => m_parameters.TryGetValue(parameter, out var v) && v is bool b && b;
         public void SetFloat(string parameter, float value) => m_parameters[parameter] = value;
     }
 

@@ -87,7 +87,6 @@ namespace UnityEngine
         public float GetFloat(string property) => m_properties.TryGetValue(property, out var v) && v is float f ? f : 0f;
         public void SetColor(string property, Color value) => m_properties[property] = value;
         public Color GetColor(string property) => m_properties.TryGetValue(property, out var v) && v is Color c ? c : Color.white;
-        public bool HasProperty(string property) => m_properties.ContainsKey(property);
     }
 
     public class Texture : Object

@@ -118,8 +118,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value = null) => Engine.SendToAll(this, methodName, value);
 
-        public bool CompareTag(string t) => tag == t;
-
         public void SetActive(bool value)
         {
             if (m_activeSelf == value) return;
@@ -194,7 +192,6 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_gameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string t) => m_gameObject.CompareTag(t);
     }
 
     public class Behaviour : Component
