@@ -104,6 +104,12 @@ namespace Tests
             Assert.True(Time.time >= 4.9f);
             Assert.Equal(5f, player.PlayerMovementController.MoveSpeed);
             Assert.Equal(10f, player.PlayerMovementController.SprintSpeed);
+
+            var overlapping = new[] { park.App.Send("frozen_player", "Alice"), park.App.Send("frozen_player", "Bob") };
+            foreach (var id in overlapping) Succeeds(park.Await(id));
+            foreach (var id in overlapping) Assert.Equal(EffectStatus.Finished, park.Await(id).status);
+            Assert.Equal(5f, player.PlayerMovementController.MoveSpeed);
+            Assert.Equal(10f, player.PlayerMovementController.SprintSpeed);
         }
 
         [Fact]

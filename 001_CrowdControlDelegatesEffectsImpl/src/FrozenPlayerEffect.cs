@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ConnectorLib.JSON;
 using Unity.Netcode;
 
@@ -33,11 +34,12 @@ public class FrozenPlayerEffect(CrowdControlMod mod, NetworkClient client) : Eff
 
             if (player.PlayerMovementController != null)
             {
-                // Store original speeds
+                // Store original speeds; while another run is active the player is already
+                // slowed, so that run's saved speeds are the original ones.
                 var originalMove = player.PlayerMovementController.MoveSpeed;
                 var originalSprint = player.PlayerMovementController.SprintSpeed;
-                // If runs overlap, a second Start saves the already slowed speeds. The order in
-                // which the runs stop then decides which speeds are left in place.
+                if (m_originalSpeeds.Count > 0)
+                    (originalMove, originalSprint) = m_originalSpeeds.Values.First();
                 m_originalSpeeds[request.ID.ToString()] = (originalMove, originalSprint);
 
                 // Set very slow speeds
