@@ -128,6 +128,13 @@ namespace Tests
             staff.CurrentMaxStaffCapacity = 1;
             Succeeds(park.Request("hire_cleaner"));
             Fails(park.Request("hire_builder"), "Cannot hire - at max capacity (StaffManager: 1/1)");
+
+            staff.CurrentMaxStaffCapacity = 20;
+            var brains = GameSettings.egb().StaffGenerationSettings.StaffBrains;
+            var healer = brains.Single(b => b.JobType == EStaffJobType.Healer);
+            brains.Remove(healer);
+            try { Fails(park.Request("hire_healer"), "Unable to hire staff."); }
+            finally { brains.Add(healer); }
         }
 
         [Fact]

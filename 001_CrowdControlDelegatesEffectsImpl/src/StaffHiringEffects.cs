@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
 using CayplayAI;
@@ -19,6 +20,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
         public StaffHiringEffects(CrowdControlMod mod, NetworkClient client) : base(mod, client)
         {
         }
+
+        /// <summary>Whether the last CreateNewStaff call hired someone, found or not.</summary>
+        private bool m_staffHired;
 
         /// <summary>
         /// Returns Success only after the action ran; a failed hire or a missing staff member to
@@ -185,9 +189,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No staff members to fire.");
                     }
 
-                    // FireStaffMember reports no result, so the effect succeeds even if the game
-                    // did not actually remove anyone.
-                    FireStaffMember(staffToFire);
+                    // A false from FireStaffMember means nobody was fired; a fire that leaves the
+                    // staff count unchanged still succeeds.
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -199,7 +203,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No cleaning staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -211,7 +215,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No maintenance staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -223,7 +227,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No ticket agent staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -235,7 +239,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No healer staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -247,7 +251,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No builder staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -259,7 +263,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No jack of all trades staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -271,7 +275,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No vendor staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -283,7 +287,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No restocker staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
 
@@ -295,7 +299,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No paramedic staff members to fire.");
                     }
 
-                    FireStaffMember(staffToFire);
+                    if (!FireStaffMember(staffToFire)) return EffectResponse.Failure(request.ID, "Unable to fire staff member.");
                     break;
                 }
                 
@@ -349,11 +353,15 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         int currentStaffCount = GameManager.dhp().StaffManager?.CurrentStaffCount ?? 0;
                         
                         // CreateNewStaff also returns null when generation or the hire call fails,
-                        // so below capacity a null is treated as a hire whose object has not
-                        // appeared yet and still reported as Success.
-                        if (currentStaffCount >= maxCapacity)
+                        // so only a hire that went through counts as one whose object has not
+                        // appeared yet.
+                        if (!m_staffHired && currentStaffCount >= maxCapacity)
                         {
                             return EffectResponse.Failure(request.ID, $"Cannot hire - at max capacity (StaffManager: {currentStaffCount}/{maxCapacity})");
+                        }
+                        else if (!m_staffHired)
+                        {
+                            return EffectResponse.Failure(request.ID, "Unable to hire staff.");
                         }
                         else
                         {
@@ -384,7 +392,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// </summary>
         private CayplayAI.AIBrain CreateNewStaff(EStaffJobType jobType)
         {
-
+            m_staffHired = false;
             try
             {
                 // Check if we can hire more staff using StaffManager's capacity check
@@ -432,6 +440,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     return null;
                 }
 
+                // Staff already in the park before the hire, so none of them is taken for the new one
+                var staffBeforeHire = GameManager.dhp().AINetManager.enm()?.ToList() ?? new List<AIBrain>();
+
                 // Generate staff using the game's algorithm - no preset stats
                 var generatedStaffData = settings.StaffGenerationSettings.eje(jobType, null, true);
                 
@@ -446,12 +457,13 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     CrowdControlMod.Instance.Logger.LogError("StaffHiringEffects: Failed to hire staff via bbsj()");
                     return null;
                 }
+                m_staffHired = true;
                 
                 // Prefer to find the staff member by job type - this is most reliable
                 AIBrain newStaffBrain = null;
                 
                 // Try to find newly created staff by job type (most reliable)
-                var allBrainsAfterHire = GameManager.dhp().AINetManager.enm()?.ToList();
+                var allBrainsAfterHire = GameManager.dhp().AINetManager.enm()?.Except(staffBeforeHire).ToList();
                 if (allBrainsAfterHire != null && allBrainsAfterHire.Count > 0)
                 {
                     // Find staff members of the same job type - newly created staff should be here
@@ -577,9 +589,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
         /// <summary>
         /// The game fires by hired-staff record, not by AIBrain, so the chosen brain is matched to
-        /// a record in the hired list before FireStaff is called.
+        /// a record in the hired list before FireStaff is called. Returns false when nobody was fired.
         /// </summary>
-        private void FireStaffMember(CayplayAI.AIBrain staffToFire)
+        private bool FireStaffMember(CayplayAI.AIBrain staffToFire)
         {
             try
             {
@@ -589,7 +601,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 if (netMgr == null)
                 {
                     CrowdControlMod.Instance.Logger.LogError("StaffHiringEffects: AINetManager is null");
-                    return;
+                    return false;
                 }
 
                 // Use HiredStaff from AINetManager
@@ -597,7 +609,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 if (hiredStaffList == null)
                 {
                     CrowdControlMod.Instance.Logger.LogError("StaffHiringEffects: HiredStaff list is null");
-                    return;
+                    return false;
                 }
 
                 CrowdControlMod.Instance.Logger.LogInfo($"StaffHiringEffects: HiredStaff list contains {hiredStaffList.Count} entries:");
@@ -617,14 +629,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     staffData = hiredStaffList.FirstOrDefault(h => h.StaffData.JobType == staffInfo.JobType);
                 }
                 
-                // If still not found, try firing the first available staff member as a last resort
-                // This ensures effects can still work even if HiredStaff name matching fails
+                // If still not found, try firing the first available staff member of the same job as a
+                // last resort. This ensures effects can still work even if HiredStaff name matching fails
                 if (staffData == null)
                 {
-                    if (hiredStaffList.Count > 0)
+                    if (hiredStaffList.Any(h => h.StaffData.JobType == staffInfo.JobType))
                     {
-                        // Fallback: fire the first available staff member
-                        staffData = hiredStaffList.First();
+                        // Fallback: fire the first available staff member of that job
+                        staffData = hiredStaffList.First(h => h.StaffData.JobType == staffInfo.JobType);
                         CrowdControlMod.Instance.Logger.LogWarning($"StaffHiringEffects: Could not find exact match for '{staffInfo.Name}' ({staffInfo.JobType}), firing first available staff: '{staffData.Name}' ({staffData.StaffData.JobType})");
                     }
                     else
@@ -634,7 +646,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         {
                             CrowdControlMod.Instance.Logger.LogError($"  - Name: '{hired.Name}', JobType: {hired.StaffData.JobType}");
                         }
-                        return;
+                        return false;
                     }
                 }
 
@@ -644,7 +656,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 if (staffMgr == null)
                 {
                     CrowdControlMod.Instance.Logger.LogError("StaffHiringEffects: StaffManager is null");
-                    return;
+                    return false;
                 }
 
                 // Check staff count before firing
@@ -666,10 +678,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     CrowdControlMod.Instance.Logger.LogInfo($"StaffHiringEffects: Successfully fired staff member: {staffToFire.StaffInfo.Value.Name} ({staffToFire.StaffInfo.Value.JobType})");
                 }
+                return true;
             }
             catch (Exception e)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("StaffHiringEffects: Error firing staff member: {0}", e));
+                return false;
             }
         }
     }
