@@ -422,7 +422,7 @@ namespace CrowdControl
             ShowQuickEffectNotification($"{msg} {action} by {viewerName}!", notificationType, 2f);
         }
 
-        public static void ShowCustomNotification(EffectRequest request, string message, ENotificationType notificationType = ENotificationType.Objective, float delay = 0f)
+        public static void ShowCustomNotification(EffectRequest request, string message, ENotificationType notificationType = ENotificationType.Objective, float delay = 2f)
         {
             var viewerName = GetViewerName(request);
             ShowQuickEffectNotification($"{message} by {viewerName}!", notificationType, delay);

@@ -27,12 +27,12 @@ namespace CrowdControl
 
         public static void SetProperty(this object obj, string prop, object val)
         {
-            obj.GetType().GetField(prop, BINDING_FLAGS).SetValue(obj, val);
+            obj.GetType().GetProperty(prop, BINDING_FLAGS).SetValue(obj, val);
         }
 
         public static T GetProperty<T>(this object obj, string prop)
         {
-            return (T)obj.GetType().GetField(prop, BINDING_FLAGS).GetValue(obj);
+            return (T)obj.GetType().GetProperty(prop, BINDING_FLAGS).GetValue(obj);
         }
 
         public static void CallMethod(this object obj, string methodName, params object[] vals)
