@@ -74,9 +74,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     {
                         return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
                     }
-                    // Only SET1 counts as already closed here; a park already in CLOSED passes
-                    // this check and is closed again.
-                    if (GameManager.dhp()?.dhh() == EGameStage.SET1)
+                    // SET1 and CLOSED both count as already closed here.
+                    if (GameManager.dhp()?.dhh() == EGameStage.SET1 || GameManager.dhp()?.dhh() == EGameStage.CLOSED)
                     {
                         return EffectResponse.Failure((string)request.ID, "Park is already closed.");
                     }

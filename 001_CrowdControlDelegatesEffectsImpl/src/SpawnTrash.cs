@@ -54,8 +54,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     _ => null
                 };
 
-                // If no CleaningSystem or prefab is found nothing spawns, but the notification and
-                // Success below are still sent.
+                // If no CleaningSystem or prefab is found nothing spawns and the effect fails.
                 var cleaning = UnityEngine.Object.FindFirstObjectByType<CleaningSystem>();
                 if (cleaning != null)
                 {
@@ -117,6 +116,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
 
                     }
+                    else
+                    {
+                        return EffectResponse.Failure(request.ID, "Unable to spawn trash.");
+                    }
+                }
+                else
+                {
+                    return EffectResponse.Failure(request.ID, "Unable to spawn trash.");
                 }
 
                 NotificationHelper.ShowTrashSpawned(request, trashType);

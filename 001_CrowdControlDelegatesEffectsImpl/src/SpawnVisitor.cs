@@ -67,9 +67,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     return EffectResponse.Failure(request.ID, "AI NetManager.");
                 }
 
-                // Unlike the queso visitor, a Vector3.zero result is not refused, so a visitor can
-                // spawn at the origin.
+                // As for the queso visitor, Vector3.zero means "no spawn point" and is refused.
                 var pos = GetRandomVisitorSpawnPos(aiNet);
+                if (pos == Vector3.zero)
+                {
+                    return EffectResponse.Failure(request.ID, "No valid spawn positions found.");
+                }
 
                 if (targetService == "twitch" && targetName != "")
                 {
