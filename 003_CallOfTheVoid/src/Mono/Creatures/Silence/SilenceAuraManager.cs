@@ -77,7 +77,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         private float _timeEndPdaLineVolumeBoost;
         
         public static void RegisterSilence(SilenceAuraGenerator silence) => Instance._auraGenerators.Add(silence);
-        public static void UnregisterSilence(SilenceAuraGenerator silence) => Instance._auraGenerators.Remove(silence);
+        public static void UnregisterSilence(SilenceAuraGenerator silence) { if (_instance) _instance._auraGenerators.Remove(silence); }
 
         public void SetVolumeByAuraStrength(float auraStrength)
         {
@@ -94,6 +94,12 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         {
             // Reading the saved goal state stops the story event from firing again after a reload.
             _silenceStoryGoalAlreadyAdded = StoryGoalManager.main.IsGoalComplete("EnteringSilenceTerritory");
+        }
+
+        private void OnDestroy()
+        {
+            // Unmuffles the buses when the scene goes while the player is inside the aura.
+            SetVolumeByAuraStrength(0f);
         }
 
         private void Update()

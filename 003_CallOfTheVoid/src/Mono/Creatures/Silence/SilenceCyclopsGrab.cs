@@ -24,6 +24,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         private Vector3 _vehicleInitialPosition;
         private Transform _attachPointTransform;
         private float _timeVehicleCanBeGrabbedAgain;
+        private GameObject _leakFx;
         
         public bool HoldingSub => _heldSub != null;
         
@@ -60,8 +61,9 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         private void OnDisable()
         {
             // Releasing on disable keeps a sub from staying kinematic and unfrozen after the
-            // creature is disabled or destroyed.
+            // creature is disabled or destroyed; the coroutine stops then, so its leaks go too.
             ReleaseSub();
+            if (_leakFx) Destroy(_leakFx);
         }
         
         public void ReleaseSub()
@@ -111,7 +113,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
             yield return new WaitForSeconds(2.8f);
             
             // Captured before release, since the held sub reference is cleared afterwards.
-            GameObject leakFx = SpawnPilotWindowLeakFX(_heldSub.gameObject).gameObject;
+            GameObject leakFx = _leakFx = SpawnPilotWindowLeakFX(_heldSub.gameObject).gameObject;
 
             if (lm)
             {
