@@ -75,7 +75,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
                     }
                     // SET1 and CLOSED both count as already closed here.
-                    if (GameManager.dhp()?.dhh() == EGameStage.SET1 || GameManager.dhp()?.dhh() == EGameStage.CLOSED)
+                    if (GameManager.dhp()?.dhh() is EGameStage.SET1 or EGameStage.CLOSED)
                     {
                         return EffectResponse.Failure((string)request.ID, "Park is already closed.");
                     }

@@ -633,10 +633,10 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 // last resort. This ensures effects can still work even if HiredStaff name matching fails
                 if (staffData == null)
                 {
-                    if (hiredStaffList.Any(h => h.StaffData.JobType == staffInfo.JobType))
+                    // Fallback: fire the first available staff member of that job
+                    staffData = hiredStaffList.FirstOrDefault(h => h.StaffData.JobType == staffInfo.JobType);
+                    if (staffData != null)
                     {
-                        // Fallback: fire the first available staff member of that job
-                        staffData = hiredStaffList.First(h => h.StaffData.JobType == staffInfo.JobType);
                         CrowdControlMod.Instance.Logger.LogWarning($"StaffHiringEffects: Could not find exact match for '{staffInfo.Name}' ({staffInfo.JobType}), firing first available staff: '{staffData.Name}' ({staffData.StaffData.JobType})");
                     }
                     else
