@@ -25,7 +25,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 // overloads the bool conversion.
                 if (player == null || !player)
                 {
-                    return EffectResponse.Failure((string)request.ID, "Unable to trigger effect at this time.");
+                    return EffectResponse.Failure(request.ID, "Unable to trigger effect at this time.");
                 }
 
                 // The ragdoll and movement systems are not null-checked; if either is missing the
@@ -33,12 +33,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 player.RagdollSystem.dbo(UnityEngine.Vector3.up * 3f);
                 player.PlayerMovementController.dyk(PlayerManager.Instance.dwd(), PlayerManager.Instance.dwe());
 
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
     }

@@ -31,14 +31,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
             // applied.
             if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
             {
-                return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+                return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
             }
             try
             {
                 if (GameManager.dhp()?.FinanceSystem == null)
                 {
                     CrowdControlMod.Instance.Logger.LogWarning("MoneyEffects: FinanceSystem missing.");
-                    return EffectResponse.Failure((string)request.ID, "Finance system not available.");
+                    return EffectResponse.Failure(request.ID, "Finance system not available.");
                 }
 
                 FinanceSystem financeSystem = GameManager.dhp().FinanceSystem;
@@ -48,7 +48,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 string[] parts = request.code.Split('_');
                 if (parts.Length < 2)
                 {
-                    return EffectResponse.Failure((string)request.ID, "Malformed effect code.");
+                    return EffectResponse.Failure(request.ID, "Malformed effect code.");
                 }
 
                 string action = parts[0].ToLowerInvariant();
@@ -58,7 +58,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 // rather than a real amount.
                 if (amount == 0f)
                 {
-                    return EffectResponse.Failure((string)request.ID, "Invalid money amount specified.");
+                    return EffectResponse.Failure(request.ID, "Invalid money amount specified.");
                 }
 
                 if (action == "givemoney")
@@ -76,7 +76,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     if (currentMoney < amount)
                     {
                         CrowdControlMod.Instance.Logger.LogWarning($"MoneyEffects: Not enough money - returning failure");
-                        return EffectResponse.Failure((string)request.ID, "Not enough money to take.");
+                        return EffectResponse.Failure(request.ID, "Not enough money to take.");
                     }
                     // A take is the same call with a negated amount, e.g. "takemoney_large" passes
                     // -1000.
@@ -85,17 +85,17 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
                 else
                 {
-                    return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
+                    return EffectResponse.Failure(request.ID, "Invalid action specified.");
                 }
 
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 // Any exception is logged and turned into a failure with no message, so the caller
                 // always gets a response.
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
 

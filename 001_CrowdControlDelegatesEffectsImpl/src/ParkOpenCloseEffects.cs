@@ -22,7 +22,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         {
             if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
             {
-                return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+                return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
             }
             try
             {
@@ -51,12 +51,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             }
                             else
                             {
-                                return EffectResponse.Failure((string)request.ID, "Park and all attractions are already open.");
+                                return EffectResponse.Failure(request.ID, "Park and all attractions are already open.");
                             }
                         }
                         else
                         {
-                            return EffectResponse.Failure((string)request.ID, "Attraction manager not available.");
+                            return EffectResponse.Failure(request.ID, "Attraction manager not available.");
                         }
                     }
                     else
@@ -72,12 +72,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     if (action != "park_close")
                     {
-                        return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
+                        return EffectResponse.Failure(request.ID, "Invalid action specified.");
                     }
                     // SET1 and CLOSED both count as already closed here.
                     if (GameManager.dhp()?.dhh() is EGameStage.SET1 or EGameStage.CLOSED)
                     {
-                        return EffectResponse.Failure((string)request.ID, "Park is already closed.");
+                        return EffectResponse.Failure(request.ID, "Park is already closed.");
                     }
                     AINetManager aiNet = GameManager.dhp()?.AINetManager;
                     if (aiNet != null)
@@ -106,15 +106,15 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                     else
                     {
-                        return EffectResponse.Failure((string)request.ID, "Attraction manager not available.");
+                        return EffectResponse.Failure(request.ID, "Attraction manager not available.");
                     }
                 }
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
     }

@@ -19,14 +19,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
         {
             if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
             {
-                return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+                return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
             }
             try
             {
                 if (GameManager.dhp() == null)
                 {
                     CrowdControlMod.Instance.Logger.LogWarning("ParkStarRatingEffects: GameManager missing.");
-                    return EffectResponse.Failure((string)request.ID, "Game manager not available.");
+                    return EffectResponse.Failure(request.ID, "Game manager not available.");
                 }
 
                 string action = request.code.ToLowerInvariant();
@@ -41,7 +41,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // silently clamping to no change.
                     if (currentRating >= 5f)
                     {
-                        return EffectResponse.Failure((string)request.ID, "Park already has maximum 5 stars.");
+                        return EffectResponse.Failure(request.ID, "Park already has maximum 5 stars.");
                     }
 
                     // The clamp keeps fractional ratings in range, e.g. 4.6 + 1 gives 5.0, which
@@ -65,7 +65,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     if (currentRating <= 0f)
                     {
-                        return EffectResponse.Failure((string)request.ID, "Park already has minimum 0 stars.");
+                        return EffectResponse.Failure(request.ID, "Park already has minimum 0 stars.");
                     }
 
                     // E.g. 0.4 - 1 clamps to 0, so removing from a fractional rating can take away
@@ -87,15 +87,15 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
                 else
                 {
-                    return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
+                    return EffectResponse.Failure(request.ID, "Invalid action specified.");
                 }
 
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
     }

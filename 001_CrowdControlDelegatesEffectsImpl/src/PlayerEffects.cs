@@ -25,14 +25,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
         {
             if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
             {
-                return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+                return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
             }
             try
             {
                 PlayerCharacter player = PlayerCharacter.dxm();
                 if (player == null)
                 {
-                    return EffectResponse.Failure((string)request.ID, "Unable to find local player.");
+                    return EffectResponse.Failure(request.ID, "Unable to find local player.");
                 }
                 string action = request.code.ToLowerInvariant();
 
@@ -51,7 +51,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                     else
                     {
-                        return EffectResponse.Failure((string)request.ID, "Player ragdoll system not available.");
+                        return EffectResponse.Failure(request.ID, "Player ragdoll system not available.");
                     }
                 }
                 else if (action == "launch_player")
@@ -63,19 +63,19 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                     else
                     {
-                        return EffectResponse.Failure((string)request.ID, "Player movement controller not available.");
+                        return EffectResponse.Failure(request.ID, "Player movement controller not available.");
                     }
                 }
                 else
                 {
-                    return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
+                    return EffectResponse.Failure(request.ID, "Invalid action specified.");
                 }
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
 

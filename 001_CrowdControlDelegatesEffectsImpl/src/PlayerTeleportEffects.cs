@@ -23,14 +23,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
         {
             if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
             {
-                return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+                return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
             }
             try
             {
                 PlayerCharacter player = PlayerCharacter.dxm();
                 if (player == null)
                 {
-                    return EffectResponse.Failure((string)request.ID, "Unable to trigger effect at this time.");
+                    return EffectResponse.Failure(request.ID, "Unable to trigger effect at this time.");
                 }
                 string action = request.code.ToLowerInvariant();
                 Vector3 targetPosition;
@@ -42,7 +42,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // the world origin would be reported as a failure.
                     if (targetPosition == Vector3.zero)
                     {
-                        return EffectResponse.Failure((string)request.ID, "No valid park positions found.");
+                        return EffectResponse.Failure(request.ID, "No valid park positions found.");
                     }
                     // The position is set on the transform directly, with no movement controller
                     // or network sync step in this method.
@@ -55,7 +55,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     targetPosition = GetOutsideParkPosition();
                     if (targetPosition == Vector3.zero)
                     {
-                        return EffectResponse.Failure((string)request.ID, "No valid outside positions found.");
+                        return EffectResponse.Failure(request.ID, "No valid outside positions found.");
                     }
                     player.transform.position = targetPosition;
                     NotificationHelper.ShowPlayerTeleported(request, "Outside Park");
@@ -63,14 +63,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
                 else
                 {
-                    return EffectResponse.Failure((string)request.ID, "Invalid action specified.");
+                    return EffectResponse.Failure(request.ID, "Invalid action specified.");
                 }
-                return EffectResponse.Success((string)request.ID, (string)null);
+                return EffectResponse.Success(request.ID);
             }
             catch (Exception ex)
             {
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", ex));
-                return EffectResponse.Failure((string)request.ID, (string)null);
+                return EffectResponse.Failure(request.ID);
             }
         }
 

@@ -19,18 +19,18 @@ namespace CrowdControl.Delegates.Effects.Implementations
 		{
 			if (!NetworkManager.Singleton || !NetworkManager.Singleton.IsServer)
 			{
-				return EffectResponse.Failure((string)request.ID, "Host only effect (must be server).");
+				return EffectResponse.Failure(request.ID, "Host only effect (must be server).");
 			}
 			try
 			{
 				PlayerCharacter player = PlayerCharacter.dxm();
-				if (player == null) return EffectResponse.Failure((string)request.ID, "Unable to trigger effect at this time.");
+				if (player == null) return EffectResponse.Failure(request.ID, "Unable to trigger effect at this time.");
 
 				AINetManager aiNet = GameManager.dhp()?.AINetManager;
 				if (aiNet == null)
 				{
 					CrowdControlMod.Instance.Logger.LogWarning("RagdollCustomerEffects: AINetManager missing.");
-					return EffectResponse.Failure((string)request.ID, "AI NetManager not found.");
+					return EffectResponse.Failure(request.ID, "AI NetManager not found.");
 				}
 
 				// "ragdoll_random_customer" splits into [ragdoll, random, customer]; the "all"
@@ -38,7 +38,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 				string[] parts = request.code.Split('_');
 				if (parts.Length < 3)
 				{
-					return EffectResponse.Failure((string)request.ID, "Malformed effect code.");
+					return EffectResponse.Failure(request.ID, "Malformed effect code.");
 				}
 
 				string verb = parts[0].ToLowerInvariant();
@@ -57,7 +57,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
 					if (availableCustomers.Count == 0)
 					{
-						return EffectResponse.Failure((string)request.ID, "No customers available to ragdoll.");
+						return EffectResponse.Failure(request.ID, "No customers available to ragdoll.");
 					}
 
 					var selectedCustomer = availableCustomers[UnityEngine.Random.Range(0, availableCustomers.Count)];
@@ -83,7 +83,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
 					if (availableCustomers.Count == 0)
 					{
-						return EffectResponse.Failure((string)request.ID, "No customers available to ragdoll.");
+						return EffectResponse.Failure(request.ID, "No customers available to ragdoll.");
 					}
 
 					foreach (var customer in availableCustomers)
@@ -104,17 +104,17 @@ namespace CrowdControl.Delegates.Effects.Implementations
 				}
 				else
 				{
-					return EffectResponse.Failure((string)request.ID, "Unknown ragdoll effect.");
+					return EffectResponse.Failure(request.ID, "Unknown ragdoll effect.");
 				}
 
-				return EffectResponse.Success((string)request.ID, (string)null);
+				return EffectResponse.Success(request.ID);
 			}
 			catch (System.Exception ex)
 			{
 				// Unlike the other effects, only the exception message is logged and the response
 				// carries that message.
 				CrowdControlMod.Instance.Logger.LogError($"Error in RagdollCustomerEffects: {ex.Message}");
-				return EffectResponse.Failure((string)request.ID, $"Error: {ex.Message}");
+				return EffectResponse.Failure(request.ID, $"Error: {ex.Message}");
 			}
 		}
 	}

@@ -382,7 +382,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 CrowdControlMod.Instance.Logger.LogError(string.Format("Crowd Control Error: {0}", e));
                 // Any exception in the effect turns into a plain failure with no message, after
                 // the full exception is logged.
-                return EffectResponse.Failure(request.ID, null);
+                return EffectResponse.Failure(request.ID);
             }
         }
 
