@@ -93,11 +93,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     if (GameManager.dhp()?.AttractionManager != null)
                     {
                         int closedCount = 0;
-                        foreach (AttractionInteraction attraction2 in GameManager.dhp().AttractionManager.ParkAttractions)
+                        foreach (AttractionInteraction attraction in GameManager.dhp().AttractionManager.ParkAttractions)
                         {
-                            if (attraction2.IsOpen)
+                            if (attraction.IsOpen)
                             {
-                                attraction2.IsOpen = false;
+                                attraction.IsOpen = false;
                                 closedCount++;
                             }
                         }

@@ -47,14 +47,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     return EffectResponse.Failure(request.ID, "Staff manager not available.");
                 }
 
-                var sm = GameManager.dhp().StaffManager;
-
                 // The switch below compares against lower-case literals, so the code is
                 // lower-cased with the invariant culture to match regardless of casing or locale.
                 string action = request.code.ToLowerInvariant();
                 
                 // Track the new staff member for nameplate update (for hire actions)
-                CayplayAI.AIBrain newStaffMember = null;
+                AIBrain newStaffMember = null;
                 
                 switch (action)
                 {
@@ -343,12 +341,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     else
                     {
                         // Staff member not found - check if at capacity
-                        var netMgr = GameManager.dhp().AINetManager;
-                        // currentCount is not used in the decision below; only the StaffManager
-                        // counts decide between the capacity failure and success.
-                        int currentCount = netMgr?.AIBrains?.Count() ?? 0;
-                        // Defaults of 1 for max and 0 for count make a missing StaffManager fall
-                        // into the success branch rather than the capacity failure.
+                        // Defaults of 1 for max and 0 for count keep a missing StaffManager out of
+                        // the capacity failure.
                         int maxCapacity = GameManager.dhp().StaffManager?.CurrentMaxStaffCapacity ?? 1;
                         int currentStaffCount = GameManager.dhp().StaffManager?.CurrentStaffCount ?? 0;
                         
@@ -390,7 +384,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// Returns the AIBrain of the hired staff so its nameplate can be set, or null if the hire
         /// was refused, failed, or the new object could not be found yet.
         /// </summary>
-        private CayplayAI.AIBrain CreateNewStaff(EStaffJobType jobType)
+        private AIBrain CreateNewStaff(EStaffJobType jobType)
         {
             m_staffHired = false;
             try
@@ -514,7 +508,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// <summary>
         /// Picks uniformly from every AI brain in the list, so fire_worker can select any job type.
         /// </summary>
-        private CayplayAI.AIBrain GetRandomStaffMember()
+        private AIBrain GetRandomStaffMember()
         {
             try
             {
@@ -546,7 +540,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
             }
         }
 
-        private CayplayAI.AIBrain GetRandomStaffMemberOfJob(EStaffJobType jobType)
+        private AIBrain GetRandomStaffMemberOfJob(EStaffJobType jobType)
         {
             try
             {
@@ -591,7 +585,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// The game fires by hired-staff record, not by AIBrain, so the chosen brain is matched to
         /// a record in the hired list before FireStaff is called. Returns false when nobody was fired.
         /// </summary>
-        private bool FireStaffMember(CayplayAI.AIBrain staffToFire)
+        private bool FireStaffMember(AIBrain staffToFire)
         {
             try
             {
