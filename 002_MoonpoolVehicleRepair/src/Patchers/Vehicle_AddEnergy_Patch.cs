@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
 using MoonpoolVehicleRepair.option;
-using UnityEngine;
 
 namespace MoonpoolVehicleRepair.Patchers;
 
 [HarmonyPatch(typeof(Vehicle))]
 [HarmonyPatch("AddEnergy")]
-internal class Vehicle_UpdateEnergyRecharge_Patch
+internal class Vehicle_AddEnergy_Patch
 {
     /// <summary>
     /// Multiplies the amount by ChargeAmount only, not Multiplier. With the default 5, an input of
@@ -17,7 +16,7 @@ internal class Vehicle_UpdateEnergyRecharge_Patch
     /// </summary>
     public static float AddEnergy(float a)
     {
-        return Mathf.Min(a * MoonpoolRepairConfig.ChargeAmount.Value);
+        return a * MoonpoolRepairConfig.ChargeAmount.Value;
     }
 
     [HarmonyTranspiler]
@@ -34,8 +33,7 @@ internal class Vehicle_UpdateEnergyRecharge_Patch
 
             if (currentInstruction.opcode == OpCodes.Call && prevInstruction.opcode == OpCodes.Mul)
             {
-                currentInstruction = new CodeInstruction(OpCodes.Call, typeof(Vehicle_UpdateEnergyRecharge_Patch).GetMethod("AddEnergy"));
-                il[i] = currentInstruction;
+                il[i] = new CodeInstruction(OpCodes.Call, typeof(Vehicle_AddEnergy_Patch).GetMethod("AddEnergy"));
                 break;
             }
         }

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
 using MoonpoolVehicleRepair.option;
-using UnityEngine;
 
 namespace MoonpoolVehicleRepair.Patchers;
 
 [HarmonyPatch(typeof(Vehicle))]
 [HarmonyPatch("ConsumeEngineEnergy")]
-internal class Vehicle_UseEnergy_Patchs
+internal class Vehicle_ConsumeEngineEnergy_Patch
 {
     /// <summary>
     /// Multiplies the amount by ChargeAmount and Multiplier. With the defaults 5 and 1, an input of
@@ -17,7 +16,7 @@ internal class Vehicle_UseEnergy_Patchs
     /// </summary>
     public static float ConsumeEngineEnergy(float a)
     {
-        return Mathf.Min(a * MoonpoolRepairConfig.ChargeAmount.Value * MoonpoolRepairConfig.Multiplier.Value);
+        return a * MoonpoolRepairConfig.ChargeAmount.Value * MoonpoolRepairConfig.Multiplier.Value;
     }
 
     [HarmonyTranspiler]
@@ -34,8 +33,7 @@ internal class Vehicle_UseEnergy_Patchs
 
             if (currentInstruction.opcode == OpCodes.Call && prevInstruction.opcode == OpCodes.Mul)
             {
-                currentInstruction = new CodeInstruction(OpCodes.Call, typeof(Vehicle_UseEnergy_Patchs).GetMethod("ConsumeEngineEnergy"));
-                il[i] = currentInstruction;
+                il[i] = new CodeInstruction(OpCodes.Call, typeof(Vehicle_ConsumeEngineEnergy_Patch).GetMethod("ConsumeEngineEnergy"));
                 break;
             }
         }
