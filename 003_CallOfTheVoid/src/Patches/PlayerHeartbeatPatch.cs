@@ -17,17 +17,17 @@ namespace CallOfTheVoid.Patches
         {
             // Child of the player so the heartbeat follows them; SilenceHeartbeatController
             // decides when it plays.
-            GameObject hbEmitter = new GameObject("SilenceHeartbeat");
-            FMOD_CustomLoopingEmitter fCLE = hbEmitter.AddComponent<FMOD_CustomLoopingEmitter>();
-            fCLE.transform.parent = __instance.transform;
+            GameObject heartbeatObject = new GameObject("SilenceHeartbeat");
+            FMOD_CustomLoopingEmitter emitter = heartbeatObject.AddComponent<FMOD_CustomLoopingEmitter>();
+            emitter.transform.parent = __instance.transform;
 
-            fCLE.SetAsset(AudioUtils.GetFmodAsset("SilenceHeartbeat"));
+            emitter.SetAsset(AudioUtils.GetFmodAsset("SilenceHeartbeat"));
             // No restart on replay keeps the loop continuous, and it cuts off immediately when
             // disabled.
-            fCLE.restartOnPlay = false;
-            fCLE.stopImmediatelyOnDisable = true;
+            emitter.restartOnPlay = false;
+            emitter.stopImmediatelyOnDisable = true;
 
-            hbEmitter.AddComponent<SilenceHeartbeatController>().emitter = fCLE;
+            heartbeatObject.AddComponent<SilenceHeartbeatController>().emitter = emitter;
         }
         #endregion
     }

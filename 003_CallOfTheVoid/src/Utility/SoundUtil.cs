@@ -18,12 +18,12 @@ public static class SoundUtil
     /// </summary>
     public static void AddTemporaryFMODEmitter(GameObject onObject, FMODAsset asset, float destroyDelay)
     {
-        FMOD_CustomEmitter silencePomEmitter = onObject.AddComponent<FMOD_CustomEmitter>();
-        silencePomEmitter.SetAsset(asset);
+        FMOD_CustomEmitter emitter = onObject.AddComponent<FMOD_CustomEmitter>();
+        emitter.SetAsset(asset);
         // Makes the sound move along with onObject.
-        silencePomEmitter.followParent = true;
-        silencePomEmitter.Play();
+        emitter.followParent = true;
+        emitter.Play();
         // Only the component is destroyed; a delay shorter than the sound cuts it off.
-        UnityEngine.Object.Destroy(silencePomEmitter, destroyDelay);
+        UnityEngine.Object.Destroy(emitter, destroyDelay);
     }
 }

@@ -39,15 +39,15 @@ namespace CallOfTheVoid.Prefabs.Creatures
             {
                 // Renderer.materials yields per-renderer instances, so the shared Boomerang
                 // materials are not altered.
-                foreach (var material1 in renderer.materials)
+                foreach (var material in renderer.materials)
                 {
-                    material1.SetTexture("_MainTex",
+                    material.SetTexture("_MainTex",
                         Plugin.AssetBundle.LoadAsset<Texture2D>("VoidBoomerang_Color"));
 
-                    material1.SetTexture("_SpecTex",
+                    material.SetTexture("_SpecTex",
                         Plugin.AssetBundle.LoadAsset<Texture2D>("VoidBoomerang_spec"));
 
-                    material1.SetTexture("_Illum",
+                    material.SetTexture("_Illum",
                         Plugin.AssetBundle.LoadAsset<Texture2D>("VoidBoomerang_illum"));
                 }
             }
