@@ -56,7 +56,7 @@ public class DataTerminal
                 if (!useOrigSymbol)
                 {
                     // Disable the second holographic symbol from the original prefab.
-                    terminalPrefab.gameObject.transform.GetChild(2).transform.GetChild(5).gameObject.SetActive(false);
+                    terminalPrefab.transform.GetChild(2).GetChild(5).gameObject.SetActive(false);
                 }
             }
         });

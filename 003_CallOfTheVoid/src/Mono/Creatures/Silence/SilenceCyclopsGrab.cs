@@ -89,12 +89,12 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
             if (lerpFactor >= 1)
             {
                 _heldSub.transform.position = _attachPointTransform.position;
-                _heldSub.transform.rotation = _attachPointTransform.transform.rotation;
+                _heldSub.transform.rotation = _attachPointTransform.rotation;
                 return;
             }
             
             _heldSub.transform.position = (_attachPointTransform.position - _vehicleInitialPosition) * lerpFactor + _vehicleInitialPosition;
-            _heldSub.transform.rotation = Quaternion.Lerp(_vehicleInitialRotation, _attachPointTransform.transform.rotation, lerpFactor);
+            _heldSub.transform.rotation = Quaternion.Lerp(_vehicleInitialRotation, _attachPointTransform.rotation, lerpFactor);
         }
         
         private System.Collections.IEnumerator GrabCoroutine()
@@ -113,7 +113,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
             yield return new WaitForSeconds(2.8f);
             
             // Captured before release, since the held sub reference is cleared afterwards.
-            GameObject leakFx = _leakFx = SpawnPilotWindowLeakFX(_heldSub.gameObject).gameObject;
+            GameObject leakFx = _leakFx = SpawnPilotWindowLeakFX(_heldSub.gameObject);
 
             if (lm)
             {
@@ -129,7 +129,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
             _timeVehicleCanBeGrabbedAgain = Time.time + 10;
             
             yield return new WaitForSeconds(6);
-            Destroy(leakFx.gameObject);
+            Destroy(leakFx);
         }
 
         private static GameObject SpawnPilotWindowLeakFX(GameObject cyclops)
