@@ -98,7 +98,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
                     // Compares squared distance to avoid a square root; with 0.2 m per 0.1 s
                     // check, motion means faster than about 2 m/s.
                     _wasMoving = Vector3.SqrMagnitude(_myLastPosition - transform.position) >
-                                          minMovementDistancePerCheck * +minMovementDistancePerCheck;
+                                          minMovementDistancePerCheck * minMovementDistancePerCheck;
                     _myLastPosition = transform.position;
 
                     _timeCheckMotionAgain = Time.time + checkInterval;

@@ -17,7 +17,7 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
 
         public Vector3 AuraCenterPosition => transform.position;
 
-        #region[UnityMessatges]
+        #region[UnityMessages]
 
         private void Awake()
         {
