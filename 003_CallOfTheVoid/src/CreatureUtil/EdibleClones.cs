@@ -13,8 +13,4 @@ namespace CallOfTheVoid.CreatureUtil;
 /// <summary>
 /// Equality compares both TechTypes; deconstruction yields cooked first, then cured.
 /// </summary>
-public record struct EdibleClones(TechType CookedClone, TechType CuredClone) {
-    public TechType CookedClone { get; set; } = CookedClone;
-
-    public TechType CuredClone { get; set; } = CuredClone;
-}
+public record struct EdibleClones(TechType CookedClone, TechType CuredClone);
