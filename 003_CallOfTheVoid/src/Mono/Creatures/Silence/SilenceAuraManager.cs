@@ -34,17 +34,17 @@ namespace CallOfTheVoid.Mono.Creatures.Silence
         /// setVolume has no effect.
         /// </summary>
         private static readonly SilencedBus[] BusData = {
-            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/aurora_warnings", 0.2f),
-            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/VOs", 0.2f),
+            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/aurora_warnings", VoiceMuffleVolume),
+            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/VOs", VoiceMuffleVolume),
             new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/pickups_no_pda_pause/reverbsend/tech"),
             new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/misc_no_pda_pause"),
             new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/pickups_no_pda_pause"),
             new SilencedBus("bus:/master/SFX_for_pause/nofilter/music", 0.05f),
             new SilencedBus("bus:/master/SFX_for_pause/nofilter/music/mutable music"),
-            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/aI_voice", 0.2f),
+            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause/aI_voice", VoiceMuffleVolume),
             new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/pickups_no_pda_pause/reverbsend"),
-            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause", 0.2f),
-            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/VO_send", 0.2f),
+            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/all_voice_no_pda_pause", VoiceMuffleVolume),
+            new SilencedBus("bus:/master/SFX_for_pause/all_no_pda_pause/VO_send", VoiceMuffleVolume),
             new SilencedBus("bus:/master/SFX_for_pause/PDA_pause/all", 0),
         };
         
