@@ -8,9 +8,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
     /// This class has no server check, so it runs on whichever peer receives the request.
     /// </summary>
     [Effect("player_ragdoll")]
-    public class CompleteLevel : Effect
+    public class PlayerRagdollEffect : Effect
     {
-        public CompleteLevel(CrowdControlMod mod, NetworkClient client) : base(mod, client)
+        public PlayerRagdollEffect(CrowdControlMod mod, NetworkClient client) : base(mod, client)
         {
         }
 
