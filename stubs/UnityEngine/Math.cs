@@ -1,6 +1,5 @@
 // Stand-in for Unity's value types and maths: Vector2, Vector3, Quaternion, Color, Mathf, Random.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -172,7 +171,6 @@ namespace UnityEngine
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Max();
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Abs(float f) => MathF.Abs(f);
         public static float Sqrt(float f) => MathF.Sqrt(f);
